@@ -1,0 +1,38 @@
+using DevExpress.Mvvm;
+using DevExpress.Xpf.PdfViewer;
+using System.Windows.Input;
+
+namespace BrideZo_DRM_Viewer
+{
+    public class CustomPdfCommandProvider : PdfCommandProvider
+    {        
+        private ICommand openPDFCommand;
+        private ICommand SavePDFCommand;
+        private ICommand SavePDFAsCommand;
+        protected override ICommand SaveAsCommandInternal
+        {
+            get { return SavePDFAsCommand ??(openPDFCommand= new DelegateCommand(SaveDocumentAs, CanSaveDocumentAs)); }
+        }
+        protected override ICommand CopyCommandInternal {
+            get { return new DelegateCommand(CopyCommandCustom);  }
+        }
+        
+        void CopyCommandCustom()
+        {
+            System.Windows.Clipboard.SetText("");
+        }
+
+        void SaveDocumentAs()
+        {
+            var xx = DocumentViewer;
+        }
+        bool CanSaveDocumentAs()
+        {
+            return true;
+        }
+        bool CanCopy()
+        {
+            return false;
+        }
+    }
+}
