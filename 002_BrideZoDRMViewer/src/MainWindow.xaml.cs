@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using iTextSharp.text.pdf;
 using DevExpress.Pdf;
+using PdfRectangle = DevExpress.Pdf.PdfRectangle;
 using DevExpress.Xpf.PdfViewer;
 using System.Security;
 using System.Runtime.InteropServices;
