@@ -68,6 +68,7 @@ namespace BrideZo_DRM_Viewer
                 // screen captures. Any failure is swallowed, and the window stays open but
                 // capturable.
                 var result = SetWindowDisplayAffinity(handle, 1);
+                SetupLaunchDetection();
 
             }catch(Exception ex)
             {
@@ -355,15 +356,14 @@ namespace BrideZo_DRM_Viewer
             using (PdfReader pdfReader = new PdfReader(PDFFile, passBytes))
             {
                 long permissions = pdfReader.Permissions;
-                // Zero permissions are treated as unrestricted, and true is returned without
-                // consulting PdfeCanPrint.
+                // Zero permissions are treated as unrestricted, so PdfeCanPrint alone decides.
                 if (permissions != 0)
                 {
                     bool isPrintingAllowed = PdfEncryptor.IsPrintingAllowed(Convert.ToInt32(pdfReader.Permissions));
                     return (isPrintingAllowed & PdfeCanPrint);
                 }
              
-               return true;
+               return PdfeCanPrint;
             }
 
         }
@@ -430,6 +430,8 @@ namespace BrideZo_DRM_Viewer
 
                 PDFViewer.CanPrint = btnPrint.IsEnabled;
                 PDFViewer.OpenDocument(PDFFile);
+                btnPrint.IsEnabled = IsPrintingAllowed(PDFFile, btnPrint.IsEnabled);
+                PDFViewer.CanPrint = btnPrint.IsEnabled;
                
                 this.Title = "BrideZo Reader - " + Title;
                 App.Loader.Close();
@@ -535,10 +537,9 @@ namespace BrideZo_DRM_Viewer
                 {
                     try
                     {
-                        // Uses only the local PrintCount, not TotalTimesPrinted from ViewPDF. A
-                        // null ExtendedProp lands in the catch and leaves Print disabled. Save
+                        // A null ExtendedProp lands in the catch and leaves Print disabled. Save
                         // stays disabled for payload documents.
-                        if ((payload.ExtendedProp.PrintCount) < payload.ExtendedProp.MaxPrintsAllowed)
+                        if ((TotalTimesPrinted) < payload.ExtendedProp.MaxPrintsAllowed)
                         {
                             btnPrint.IsEnabled = true;
                         }
@@ -613,16 +614,13 @@ namespace BrideZo_DRM_Viewer
                 Filter = "Encrypted PDF|*.pdfe",
                 OverwritePrompt = true
             };
-            var fileTarget = System.IO.Path.GetTempFileName();
-            fileTarget = System.IO.Path.ChangeExtension(fileTarget, "pdf");
-            // The document is written to a temp .pdf before the dialog opens, so the temp file
-            // exists even if the user cancels.
-            this.PDFViewer.SaveDocument(fileTarget);
             var result = dlg.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                // The payload records the temp file's name, not the name chosen in the dialog.
-                payload.FileNameV2 = System.IO.Path.GetFileName(fileTarget);
+                var fileTarget = System.IO.Path.GetTempFileName();
+                fileTarget = System.IO.Path.ChangeExtension(fileTarget, "pdf");
+                this.PDFViewer.SaveDocument(fileTarget);
+                payload.FileNameV2 = System.IO.Path.GetFileName(dlg.FileName);
                 pc.ProtectPDF(fileTarget, payload, dlg.FileName);
             }
         }
