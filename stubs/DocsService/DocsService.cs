@@ -43,9 +43,7 @@ namespace DocsService
             {
                 while (listener.IsListening)
                 {
-                    var context = listener.GetContext();
-                    lock (listener)
-                        Answer(context);
+                    Answer(listener.GetContext());
                 }
             }) { IsBackground = true }.Start();
         }
