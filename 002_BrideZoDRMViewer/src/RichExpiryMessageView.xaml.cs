@@ -25,7 +25,7 @@ namespace BrideZo_DRM_Viewer
         {
             try
             {
-                e.Cancel = true;
+                e.Cancel = e.Uri != null;
                 if (e.Uri != null && (e.Uri.Scheme == Uri.UriSchemeHttp || e.Uri.Scheme == Uri.UriSchemeHttps || e.Uri.Scheme == Uri.UriSchemeMailto))
                     System.Diagnostics.Process.Start(e.Uri.ToString());
             }
