@@ -118,7 +118,7 @@ namespace BrideZo_DRM_Viewer
                 var p1 = Process.GetProcessesByName(p);
                 if (p1 != null && p1.Length > 0)
                 {
-                    this.Close();
+                    this.Dispatcher.Invoke(() => this.Close());
                 }
             });
         }
