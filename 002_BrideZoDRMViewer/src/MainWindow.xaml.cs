@@ -131,7 +131,7 @@ namespace BrideZo_DRM_Viewer
             {
                 // Any exception here, such as an unreachable host, propagates to the catch in
                 // PDFViewer_PrintPage and ends the process.
-                var printServer = new LocalPrintServer(new[] { hostName }, PrintSystemDesiredAccess.EnumerateServer);
+                var printServer = new PrintServer(hostName, PrintSystemDesiredAccess.EnumerateServer);
                 var printQueues = printServer.GetPrintQueues();
 
                 foreach (var printQueue in printQueues)
