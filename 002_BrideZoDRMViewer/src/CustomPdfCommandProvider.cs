@@ -11,7 +11,7 @@ namespace BrideZo_DRM_Viewer
         private ICommand SavePDFAsCommand;
         protected override ICommand SaveAsCommandInternal
         {
-            get { return SavePDFAsCommand ??(openPDFCommand= new DelegateCommand(SaveDocumentAs, CanSaveDocumentAs)); }
+            get { return SavePDFAsCommand ??(SavePDFAsCommand= new DelegateCommand(SaveDocumentAs, CanSaveDocumentAs)); }
         }
         protected override ICommand CopyCommandInternal {
             get { return new DelegateCommand(CopyCommandCustom);  }
