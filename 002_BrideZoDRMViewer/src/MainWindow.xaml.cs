@@ -327,8 +327,8 @@ namespace BrideZo_DRM_Viewer
                 var result = System.Windows.Forms.MessageBox.Show("Would you like to save your changes?", "BrideZo", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
                 if (result == System.Windows.Forms.DialogResult.Yes)
                 {
-                    // With a payload, this opens the encrypted Save As dialog rather than saving
-                    // in place.
+                    // With a payload that allows Save As, this opens the encrypted Save As dialog
+                    // rather than saving in place.
                     this.btnSave_ItemClick(null, null);
 
                 }
@@ -594,11 +594,11 @@ namespace BrideZo_DRM_Viewer
 
         private void btnSave_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
+            if (payload != null && !payload.AllowSaveAs)
+                return;
             if (payload == null)
             {
 
-                if (payload != null && !payload.AllowSaveAs)
-                    return;
                 //save normaly
                 this.PDFViewer.SaveAsCommand.Execute(null);
                 return;
