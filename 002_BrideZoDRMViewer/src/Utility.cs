@@ -36,8 +36,8 @@ namespace BrideZo_DRM_Viewer
 
                 RegistryKey skey = key.CreateSubKey(@"shell\open\command");
                 string filepath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), Process.GetCurrentProcess().MainModule.FileName);
-                skey.SetValue("*", filepath + " %1");
-                skey.SetValue("", filepath + " %1");
+                skey.SetValue("*", "\"" + filepath + "\" \"%1\"");
+                skey.SetValue("", "\"" + filepath + "\" \"%1\"");
 
                 //Close Registry keys
                 skey.Close();
