@@ -481,7 +481,7 @@ namespace BrideZo_DRM_Viewer
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show($"The document could not be opened.{Environment.NewLine}{Environment.NewLine}{ex.Message}", "BrideZo Reader", MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
         }
