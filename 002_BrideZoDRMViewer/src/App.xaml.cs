@@ -23,7 +23,6 @@ namespace BrideZo_DRM_Viewer
         {
             Utility.RegisterUrlSchema();
 
-            string cmdLine = Environment.CommandLine;
             string filePath = "";
             
             foreach (var d in e.Args)
@@ -35,16 +34,15 @@ namespace BrideZo_DRM_Viewer
                     break;
                 }
             }
-            var File = filePath;
-            if (System.IO.File.Exists(File))
+            if (File.Exists(filePath))
             {
-                OpenPDF(File);
+                OpenPDF(filePath);
             }
             else
             {
-                if (!string.IsNullOrEmpty(File))
+                if (!string.IsNullOrEmpty(filePath))
                 {
-                    MessageBox.Show($"Could not access the file '{File}'. Please make sure that it exists and that you have full access to it.", "PDFe-Reader", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show($"Could not access the file '{filePath}'. Please make sure that it exists and that you have full access to it.", "PDFe-Reader", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 OpenFileDialog dlg = new OpenFileDialog();
                 dlg.Filter = "PDF Files|*.pdf*|All Files|*.*";
@@ -107,7 +105,7 @@ namespace BrideZo_DRM_Viewer
                         var logModel = new AapCommonModels.DocumentViewLogModel()
                         {
                             DocumentId = oldModel.Identifier,
-                            EntryDate = Convert.ToInt64(PayLoadController.DateToEpoch(DateTime.Now)),
+                            EntryDate = PayLoadController.DateToEpoch(DateTime.Now),
                             FileTitle = oldModel.FileNameV2,
                             LogId = Guid.NewGuid().ToString(),
                             ViewBy = userEmail,
@@ -135,21 +133,21 @@ namespace BrideZo_DRM_Viewer
                 return oldModel;
             }
         }
-        private void OpenPDF(string File)
+        private void OpenPDF(string file)
         {
             Loader = new LoadingWindow();
             Loader.Show();
             Loader.SetProgress(40);
 
             MainWindow mn = new MainWindow();
-            if (Path.GetExtension(File).ToLower() == ".pdfe")
+            if (Path.GetExtension(file).ToLower() == ".pdfe")
             {
                 PayLoadController pc = new PayLoadController();
-                var payload = pc.GetPayloadFromPDFe(File);                
+                var payload = pc.GetPayloadFromPDFe(file);                
                 string userEmail = "";               
                 try
                 {
-                    payload = validateDocumentModel(File, payload,ref userEmail);
+                    payload = validateDocumentModel(file, payload,ref userEmail);
                 }
                 catch (Exception ex)
                 {
@@ -157,12 +155,12 @@ namespace BrideZo_DRM_Viewer
                     return;
                 }
                 pc.ExtractProgress += Controller_ExtractProgress;
-                var resultFile = pc.ExtractPDF(File, "", true, Convert.ToInt32(Utility.GetBuildNumber()),"",payload,userEmail);
+                var resultFile = pc.ExtractPDF(file, "", true, Convert.ToInt32(Utility.GetBuildNumber()),"",payload,userEmail);
                 if (resultFile.Success)
                 {
                     Loader.SetProgress(95, "Finalizing...");
 
-                    mn.ViewPDF(Path.GetFileName(File), resultFile.ResultFile, true, resultFile.Payload, File);
+                    mn.ViewPDF(Path.GetFileName(file), resultFile.ResultFile, true, resultFile.Payload, file);
                 }
                 else
                 {
@@ -185,7 +183,7 @@ namespace BrideZo_DRM_Viewer
                     Loader.SetProgress(x);
                 }
                 Loader.SetProgress(95, "Finalizing...");
-                mn.ViewPDF(Path.GetFileName(File), File, false, null, "");
+                mn.ViewPDF(Path.GetFileName(file), file, false, null, "");
             }
         }
         private void Controller_ExtractProgress(string msg, int progress)
