@@ -24,7 +24,6 @@ namespace BrideZo_DRM_Viewer
 
         void SaveDocumentAs()
         {
-            var xx = DocumentViewer;
         }
         bool CanSaveDocumentAs()
         {

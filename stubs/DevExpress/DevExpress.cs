@@ -101,7 +101,6 @@ namespace DevExpress.Xpf.DocumentViewer
 {
     public class CommandProvider
     {
-        public object DocumentViewer { get; internal set; }
         protected virtual ICommand SaveAsCommandInternal { get { return null; } }
         protected virtual ICommand CopyCommandInternal { get { return null; } }
     }
@@ -149,7 +148,6 @@ namespace DevExpress.Xpf.PdfViewer
     public class PdfViewerControl : Control
     {
         private string documentFile;
-        private DevExpress.Xpf.DocumentViewer.CommandProvider commandProvider;
 
         public PdfViewerControl()
         {
@@ -170,11 +168,7 @@ namespace DevExpress.Xpf.PdfViewer
         public ICommand SaveAsCommand { get; }
         public ICommand PrintDocumentCommand { get; }
 
-        public DevExpress.Xpf.DocumentViewer.CommandProvider CommandProvider
-        {
-            get { return commandProvider; }
-            set { commandProvider = value; value.DocumentViewer = this; }
-        }
+        public DevExpress.Xpf.DocumentViewer.CommandProvider CommandProvider { get; set; }
 
         public void OpenDocument(string file)
         {
