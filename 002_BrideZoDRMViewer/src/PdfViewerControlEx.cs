@@ -22,8 +22,7 @@ namespace BrideZo_DRM_Viewer
         public bool CanPrint { get; set; } = false;
         public PdfViewerControlEx()
         {
-            Action a = printCommand;
-            CustomPrintCommand = DelegateCommandFactory.Create(a, doPrint);
+            CustomPrintCommand = DelegateCommandFactory.Create(ExecuteCustomPrint, CanExecuteCustomPrint);
             CustomPrintCommand.CanExecute(false);
         }
         public override void Print()
@@ -34,7 +33,6 @@ namespace BrideZo_DRM_Viewer
                 {
                     if (payload.ExtendedProp.PrintCount < payload.ExtendedProp.MaxPrintsAllowed)
                     {
-                        PayLoadController controller = new PayLoadController();
                         try
                         {
                             base.Print();
@@ -65,11 +63,11 @@ namespace BrideZo_DRM_Viewer
         {
             return false;
         }
-        void printCommand()
+        void ExecuteCustomPrint()
         {
             MessageBox.Show("test");
         }
-        bool doPrint()
+        bool CanExecuteCustomPrint()
         {
             if (!CanPrint)
             {
