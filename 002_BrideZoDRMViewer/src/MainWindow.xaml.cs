@@ -67,7 +67,7 @@ namespace BrideZo_DRM_Viewer
                 // the window has a native handle. Affinity 1 makes the window show as black in
                 // screen captures. Any failure is swallowed, and the window stays open but
                 // capturable.
-                var result = SetWindowDisplayAffinity(handle, 1);
+                SetWindowDisplayAffinity(handle, 1);
                 SetupLaunchDetection();
 
             }catch(Exception ex)
@@ -115,8 +115,8 @@ namespace BrideZo_DRM_Viewer
             {
                 // Names are given without ".exe", as GetProcessesByName expects. It returns an
                 // empty array, never null, when nothing matches.
-                var p1 = Process.GetProcessesByName(p);
-                if (p1 != null && p1.Length > 0)
+                var processes = Process.GetProcessesByName(p);
+                if (processes != null && processes.Length > 0)
                 {
                     this.Dispatcher.Invoke(() => this.Close());
                 }
@@ -185,7 +185,7 @@ namespace BrideZo_DRM_Viewer
                     {
                         throw new Exception("Printing is not allowed");
                     }
-                    if ((TotalTimesPrinted) > payload.ExtendedProp?.MaxPrintsAllowed)
+                    if (TotalTimesPrinted > payload.ExtendedProp?.MaxPrintsAllowed)
                     {
                         throw new Exception("You have exceeded the number of prints allowed for this document");
                     }
@@ -224,7 +224,7 @@ namespace BrideZo_DRM_Viewer
 
                     // Example: max 5, 3 printed before, 2 copies now gives 5 >= 5, so both toolbar
                     // and viewer printing are turned off.
-                    if ((TotalTimesPrinted) >= payload.ExtendedProp?.MaxPrintsAllowed)
+                    if (TotalTimesPrinted >= payload.ExtendedProp?.MaxPrintsAllowed)
                     {
                         //no more printing
                         btnPrint.IsEnabled = false;
@@ -242,7 +242,7 @@ namespace BrideZo_DRM_Viewer
                 // Every rejection or failure ends here. Kill stops the process at once, so
                 // MainWindow_Closing, the save prompt and the temp-file cleanup in ViewPDF never
                 // run.
-                var result = MessageBox.Show(ex.Message + ".\r\n\r\nThe application will now terminate to prevent unauthorized printing", "PDFe Reader", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message + ".\r\n\r\nThe application will now terminate to prevent unauthorized printing", "PDFe Reader", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 //kill myself
                 var currProcess = Process.GetCurrentProcess();
@@ -275,9 +275,7 @@ namespace BrideZo_DRM_Viewer
             }
 
             var util = new Utility();
-            var task = util.isUpdateAvailable();
-
-            var result = await task;
+            var result = await util.isUpdateAvailable();
             
             if (result.Item1)
             {
@@ -359,7 +357,7 @@ namespace BrideZo_DRM_Viewer
                 // Zero permissions are treated as unrestricted, so PdfeCanPrint alone decides.
                 if (permissions != 0)
                 {
-                    bool isPrintingAllowed = PdfEncryptor.IsPrintingAllowed(Convert.ToInt32(pdfReader.Permissions));
+                    bool isPrintingAllowed = PdfEncryptor.IsPrintingAllowed(pdfReader.Permissions);
                     return (isPrintingAllowed & PdfeCanPrint);
                 }
              
@@ -399,12 +397,12 @@ namespace BrideZo_DRM_Viewer
                         try
                         {
                             var svc = new PrintValidationController();
-                            var b = model.ExtendedProp.PrintCount;
-                            var a = svc.GetTotalPrintsOnDocument(model.Identifier);
+                            var localCount = model.ExtendedProp.PrintCount;
+                            var serverCount = svc.GetTotalPrintsOnDocument(model.Identifier);
                             // Server and local counts can disagree. The higher one wins, e.g.
                             // server 2 and local 3 gives 3. If the server lookup throws, printing
                             // stays disabled.
-                            TotalTimesPrinted = Math.Max(a, b);
+                            TotalTimesPrinted = Math.Max(serverCount, localCount);
                             if (TotalTimesPrinted < model.ExtendedProp.MaxPrintsAllowed)
                             {
                                 btnPrint.IsEnabled = true;
@@ -539,7 +537,7 @@ namespace BrideZo_DRM_Viewer
                     {
                         // A null ExtendedProp lands in the catch and leaves Print disabled. Save
                         // stays disabled for payload documents.
-                        if ((TotalTimesPrinted) < payload.ExtendedProp.MaxPrintsAllowed)
+                        if (TotalTimesPrinted < payload.ExtendedProp.MaxPrintsAllowed)
                         {
                             btnPrint.IsEnabled = true;
                         }
@@ -553,9 +551,8 @@ namespace BrideZo_DRM_Viewer
         }
         void PDFViewer_GetDocumentPassword(DependencyObject d, GetDocumentPasswordEventArgs e)
         {
-            SecureString pass = new SecureString();
             PasswordView pw = new PasswordView();
-            pass = pw.GetPassword();
+            SecureString pass = pw.GetPassword();
             if (pass != null)
                 DocumentPassword = pass;
             // On cancel, e.Password gets null while DocumentPassword keeps any earlier value.
