@@ -71,8 +71,7 @@ namespace BrideZo_DRM_Viewer
                 var client = new RestClient(baseUrl);
                 var request = new RestRequest(endpoint, Method.GET);
                 var response = await client.ExecuteGetAsync(request, new CancellationToken());
-                var latestVersion = response.Content;
-                string newVersion = latestVersion;
+                string newVersion = response.Content;
                 int oldVersionNum;
 
                 if (!int.TryParse(Utility.GetBuildNumber(), out oldVersionNum))
